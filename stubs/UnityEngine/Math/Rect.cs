@@ -1,0 +1,21 @@
+// Engine stand-in: Rect, an axis-aligned 2D rectangle (x, y is the minimum corner).
+using System;
+namespace UnityEngine {
+ public struct Rect : IEquatable<Rect> {
+  public float x, y, width, height;
+  public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+  public float xMin => Math.Min(x, x + width);
+  public float yMin => Math.Min(y, y + height);
+  public float xMax => Math.Max(x, x + width);
+  public float yMax => Math.Max(y, y + height);
+  public Vector2 size => new Vector2(width, height);
+  public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
+  public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
+  public static bool operator ==(Rect a, Rect b) => a.Equals(b);
+  public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
+  public bool Equals(Rect o) => x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
+  public override bool Equals(object o) => o is Rect r && Equals(r);
+  public override int GetHashCode() => HashCode.Combine(x, y, width, height);
+  public override string ToString() => FormattableString.Invariant($"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})");
+ }
+}
