@@ -37,6 +37,6 @@ namespace UnityEngine.SceneManagement {
    }
   }
 
-  internal static void Clear() { pending.Clear(); active = ""; }
+  internal static void Clear() { foreach (var (_, op) in pending) op.Complete(); pending.Clear(); active = ""; }
  }
 }
