@@ -26,7 +26,7 @@ namespace Garrito.Player {
    if (words.Length == 0) return true;
    switch (words[0]) {
     case "frames": Frames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
-    case "key": Key(words[1], words.Length > 2 ? int.Parse(words[2]) : 1); break;
+    case "key": if (words.Length > 2 && (words[2] == "down" || words[2] == "up")) Hold(words[1], words[2] == "down"); else Key(words[1], words.Length > 2 ? int.Parse(words[2]) : 1); break;
     case "click": Click(Rest(words, 1)); break;
     case "type": Type(Rest(words, 1)); break;
     case "mouse": Mouse(words); break;
@@ -36,19 +36,28 @@ namespace Garrito.Player {
     case "ui": PrintUi(); break;
     case "where": Where(); break;
     case "quit": return false;
-    default: output.WriteLine("? " + words[0] + " — frames N · key NAME [frames] · click TEXT · type TEXT · mouse X Y|down|up B · scroll D · touch begin|move|end ID [X Y] · wait TEXT [s] · ui · where · quit"); break;
+    default: output.WriteLine("? " + words[0] + " — frames N · key NAME[+NAME] [frames]|down|up · click TEXT · type TEXT · mouse X Y|down|up B · scroll D · touch begin|move|end ID [X Y] · wait TEXT [s] · ui · where · quit"); break;
    }
    return !EngineLoop.QuitRequested;
   }
 
-  void Key(string name, int frames) {
+  /// <summary>Presses (or releases) a key and keeps it so across the next commands, e.g. Shift during a mouse drag.</summary>
+  void Hold(string name, bool down) {
    if (!Enum.TryParse(name, true, out KeyCode key)) { output.WriteLine("? key " + name); return; }
-   Input.SetKey(key, true); Frames(Math.Max(1, frames));
-   Input.SetKey(key, false); Frames(1);
+   Input.SetKey(key, down); Frames(1);
+  }
+
+  /// <summary>NAME may join keys held together with '+', e.g. LeftShift+W.</summary>
+  void Key(string name, int frames) {
+   var keys = new KeyCode[name.Split('+').Length]; int k = 0;
+   foreach (var part in name.Split('+')) if (!Enum.TryParse(part, true, out keys[k++])) { output.WriteLine("? key " + part); return; }
+   foreach (var key in keys) Input.SetKey(key, true); Frames(Math.Max(1, frames));
+   foreach (var key in keys) Input.SetKey(key, false); Frames(1);
   }
 
   void Click(string text) {
-   var button = UiQuery.Buttons().FirstOrDefault(b => b.interactable && UiQuery.Label(b).Contains(text));
+   // A button labelled exactly TEXT comes before one whose label only contains it («Обновить» vs «Обновить до 1.5.0»).
+   var button = UiQuery.Buttons().Where(b => b.interactable && UiQuery.Label(b).Contains(text)).OrderBy(b => UiQuery.Label(b) != text).FirstOrDefault();
    if (button) { UiQuery.Click(button); Frames(1); return; }
    var drawn = GUI.Drawn.LastOrDefault(d => d.text != null && d.text.Contains(text));
    if (drawn != null) { Tap(new Vector2(drawn.rect.center.x, Screen.height - drawn.rect.center.y)); return; }
@@ -100,7 +109,11 @@ namespace Garrito.Player {
   void Where() {
    var visitor = UnityEngine.Object.FindAnyObjectByType<VisitorMotor>();
    var p = visitor ? visitor.transform.position : Camera.main ? Camera.main.transform.position : Vector3.zero;
-   output.WriteLine($"scene {SceneManager.GetActiveScene().name} · {(visitor ? "visitor" : "camera")} ({p.x:0.0}, {p.y:0.0}, {p.z:0.0})");
+   var c = visitor && Camera.main ? Camera.main.transform.position : p;
+   output.WriteLine($"scene {SceneManager.GetActiveScene().name} · {(visitor ? "visitor" : "camera")} ({p.x:0.0}, {p.y:0.0}, {p.z:0.0})" + (c != p ? $" · camera ({c.x:0.0}, {c.y:0.0}, {c.z:0.0})" : "") + (Screen.fullScreen ? " · full screen" : ""));
+   // The visitor's body and the personal accessories NativeAvatarStyle hung on its bones.
+   if (visitor && visitor.Body) output.WriteLine("  body " + visitor.Body.name + string.Concat(visitor.Body.GetComponentsInChildren<Transform>()
+    .Where(t => t.name.StartsWith("Personal ")).Select(t => " · " + t.name + " on " + t.parent.name)));
   }
  }
 }
