@@ -17,7 +17,8 @@ namespace UnityEngine {
   Vector3[] verts = new Vector3[0];
   Color[] cols = new Color[0];
   BoneWeight[] weights = new BoneWeight[0];
-  int[][] subMeshes = new int[0][];
+  /// <summary>A new mesh has one empty submesh, as the engine's does.</summary>
+  int[][] subMeshes = { new int[0] };
   public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value?.Clone() ?? new Vector3[0]; RecalculateBounds(); } }
   public Color[] colors { get => (Color[])cols.Clone(); set => cols = (Color[])value?.Clone() ?? new Color[0]; }
   public BoneWeight[] boneWeights { get => (BoneWeight[])weights.Clone(); set => weights = (BoneWeight[])value?.Clone() ?? new BoneWeight[0]; }
