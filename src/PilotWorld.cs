@@ -14,12 +14,11 @@ namespace Garrito.Universe
         public string Status { get; private set; }
         public VisitorMotor Visitor { get; private set; }
         public WorldZone Lobby { get; private set; }
-        public int ResidentCount { get; private set; }
         /// <summary>
         /// Every material made by Surface is tracked here so OnDestroy can free the runtime copies.
         /// </summary>
         readonly List<Material> materials = new List<Material>();
-        Material deck, stone, sea, facade, gold;
+        Material deck, stone;
 
         /// <summary>
         /// A coroutine, so the hero and residents load over several frames. Status tells what is
@@ -43,25 +42,11 @@ namespace Garrito.Universe
             sun.transform.rotation = Quaternion.Euler(40f, -30f, 0);
             deck = Surface("Promenade boards", new Color(.62f, .5f, .38f), .3f);
             stone = Surface("Lobby marble", new Color(.86f, .84f, .78f), .7f);
-            sea = Surface("Sea", new Color(.12f, .38f, .5f), .9f);
-            facade = Surface("Aurelia facade", new Color(.93f, .9f, .82f), .4f);
-            gold = Surface("Aurelia gold", new Color(.78f, .6f, .32f), .75f);
 
             // The two floors meet at z = 84: the promenade runs from 140 down to 84 and the lobby
             // from 84 down to 30, both with their tops at y = 0.
-            Box("Promenade deck", new Vector3(0, -.25f, 112), new Vector3(80, .5f, 56), deck, true);
-            Box("Aurelia lobby floor", new Vector3(0, -.25f, 57), new Vector3(36, .5f, 54), stone, true);
-            Box("Sea", new Vector3(0, -1.2f, 175), new Vector3(300, .2f, 70), sea);
-            Box("Pier", new Vector3(-25, -.2f, 150), new Vector3(5, .4f, 20), deck);
-            for (int side = -1; side <= 1; side += 2)
-                Box("Aurelia facade", new Vector3(side * 11, 9, 84), new Vector3(14, 18, .6f), facade);
-            Box("Aurelia lintel", new Vector3(0, 13, 84), new Vector3(8, 10, .6f), facade);
-            Box("Aurelia canopy", new Vector3(0, 4.2f, 86), new Vector3(10, .25f, 4), gold);
-            var sign = new GameObject("Sign · AURELIA"); sign.transform.SetParent(transform, false);
-            sign.transform.localPosition = new Vector3(0, 10, 84.4f);
-            var letters = sign.AddComponent<TextMesh>(); letters.text = "AURELIA"; letters.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
-            letters.fontSize = 64; letters.characterSize = .4f; letters.anchor = TextAnchor.MiddleCenter; letters.color = gold.color;
-            sign.GetComponent<MeshRenderer>().sharedMaterial = letters.font.material;
+            Box("Promenade deck", new Vector3(0, -.25f, 112), new Vector3(80, .5f, 56), deck);
+            Box("Aurelia lobby floor", new Vector3(0, -.25f, 57), new Vector3(36, .5f, 54), stone);
             // Colliders are created within this one frame; syncing lets the visitor spawn on them.
             Physics.SyncTransforms();
 
@@ -105,17 +90,12 @@ namespace Garrito.Universe
             materials.Add(material); return material;
         }
 
-        /// <summary>
-        /// Only solid boxes keep their collider; the floors are the only solid ones.
-        /// </summary>
-        GameObject Box(string label, Vector3 position, Vector3 scale, Material material, bool solid = false)
+        void Box(string label, Vector3 position, Vector3 scale, Material material)
         {
             var box = GameObject.CreatePrimitive(PrimitiveType.Cube); box.name = label;
             box.transform.SetParent(transform, false);
             box.transform.localPosition = position; box.transform.localScale = scale;
             box.GetComponent<Renderer>().sharedMaterial = material;
-            if (!solid) Destroy(box.GetComponent<Collider>());
-            return box;
         }
 
         IEnumerator Populate()
@@ -139,7 +119,6 @@ namespace Garrito.Universe
                 motion.Body = body.transform; motion.Walk = body.GetComponent<WalkAnimation>();
                 motion.Viewer = Visitor.transform; motion.A = routes[n].Item1; motion.B = routes[n].Item2;
                 motion.Progress = n * .23f;
-                ResidentCount++;
             }
         }
 

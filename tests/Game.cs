@@ -15,11 +15,7 @@ namespace Garrito.Universe.Tests {
   [ModuleInitializer] internal static void Init() {
    var data = Path.Combine(Path.GetTempPath(), "garrito-tests-" + Environment.ProcessId);
    Directory.CreateDirectory(data); Environment.SetEnvironmentVariable("GARRITO_DATA", data);
-   // A build under BUILD_ROOT runs outside the checkout, where Application.dataPath finds no Assets folder.
-   if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GARRITO_ASSETS")))
-    Environment.SetEnvironmentVariable("GARRITO_ASSETS", Path.Combine(Path.GetDirectoryName(Source()), "..", "Assets"));
   }
-  static string Source([CallerFilePath] string path = "") => path;
 
   public static Commands Open(string scene, int frames = 30) {
    EngineLoop.Reset(); PlayerPrefs.Reset(); Scenes.Register();
