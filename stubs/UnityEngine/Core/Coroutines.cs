@@ -12,7 +12,6 @@ namespace UnityEngine {
   internal int frame;
   internal bool finished;
   internal Coroutine() { }
-  internal bool Runs(IEnumerator routine) { foreach (var e in stack) if (ReferenceEquals(e, routine)) return true; return false; }
  }
 
  internal static class Coroutines {

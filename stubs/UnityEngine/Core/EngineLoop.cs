@@ -23,11 +23,9 @@ namespace UnityEngine {
 
   internal static void RunFrames(int n, float dt) { for (int i = 0; i < n && !QuitRequested; i++) Frame(dt); }
 
-  /// <summary>The app gains or loses focus: sets Application.isFocused and sends OnApplicationFocus.</summary>
-  internal static void SendApplicationFocus(bool focus) { Application.isFocused = focus; Lifecycle.Send(Msg.OnApplicationFocus, focus); }
   internal static void SendApplicationPause(bool pause) => Lifecycle.Send(Msg.OnApplicationPause, pause);
 
-  /// <summary>For tests: destroys every scene object (DontDestroyOnLoad ones too), stops coroutines, drops pending
+  /// <summary>For tests: destroys every scene object, stops coroutines, drops pending
   /// loads and destroys, and restarts time and the quit flag.</summary>
   internal static void Reset() {
    Lifecycle.Clear();

@@ -11,7 +11,6 @@ namespace UnityEngine {
   bool m_ActiveSelf = true;
   /// <summary>Set on the root of a loaded prefab asset (Resources): its tree is outside the scene and gets no messages.</summary>
   internal bool isAsset;
-  internal bool keepOnLoad;
 
   public GameObject(string name) {
    this.name = name;

@@ -130,10 +130,10 @@ namespace UnityEngine {
 
   static void EngineDestroy(Object obj) { try { obj.OnEngineDestroy(); } catch (Exception e) { Debug.LogException(e); } }
 
-  /// <summary>Scene change: destroys every root object not kept by DontDestroyOnLoad (assets stay).</summary>
-  internal static void UnloadScene(bool everything = false) {
+  /// <summary>Scene change: destroys every root object (assets stay).</summary>
+  internal static void UnloadScene() {
    foreach (var go in Objects.ToArray())
-    if (!go.destroyed && go.transform.m_Parent is null && !go.isAsset && (everything || !go.keepOnLoad)) DestroyNow(go);
+    if (!go.destroyed && go.transform.m_Parent is null && !go.isAsset) DestroyNow(go);
    Compact();
   }
 
@@ -146,7 +146,7 @@ namespace UnityEngine {
   }
 
   internal static void Clear() {
-   UnloadScene(true);
+   UnloadScene();
    destroyQueue.Clear(); startQueue.Clear();
    Compact();
   }

@@ -16,9 +16,6 @@ namespace UnityEngine {
    return Coroutines.Start(this, routine);
   }
   public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) Coroutines.Stop(routine); }
-  public void StopCoroutine(IEnumerator routine) {
-   foreach (var c in coroutines.ToArray()) if (c.Runs(routine)) Coroutines.Stop(c);
-  }
   public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) Coroutines.Stop(c); }
 
   internal override void ResetForClone(GameObject owner) { base.ResetForClone(owner); coroutines = new List<Coroutine>(); }

@@ -37,11 +37,6 @@ namespace UnityEngine {
 
   /// <summary>Destroys at the end of the frame (or t seconds later).</summary>
   public static void Destroy(Object obj, float t = 0f) => Lifecycle.QueueDestroy(obj, t);
-  public static void DestroyImmediate(Object obj) => Lifecycle.DestroyNow(obj);
-  public static void DontDestroyOnLoad(Object target) {
-   var go = target as GameObject ?? (target as Component)?.gameObject;
-   if (go) go.transform.root.gameObject.keepOnLoad = true;
-  }
 
   public static T Instantiate<T>(T original) where T : Object => Cloner.Instantiate(original, null, true, null, null);
   public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Instantiate(original, parent, true, null, null);

@@ -41,17 +41,12 @@ namespace UnityEngine {
    var v = m_Parent is null ? p : m_Parent.InverseTransformPoint(p);
    return Divide(Quaternion.Inverse(m_LocalRotation) * (v - m_LocalPosition), m_LocalScale);
   }
-  public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
-  public void LookAt(Transform target) { if (target) LookAt(target.position, Vector3.up); }
   public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
   public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
    var d = worldPosition - position;
    if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
   }
-  /// <summary>Rotates about the object's own axes.</summary>
-  public void Rotate(Vector3 eulers) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
-  public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
 
   public Transform parent { get => m_Parent; set => SetParent(value, true); }
   public Transform root { get { var t = this; while (t.m_Parent is not null) t = t.m_Parent; return t; } }

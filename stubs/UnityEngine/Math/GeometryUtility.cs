@@ -2,9 +2,7 @@
 using System;
 namespace UnityEngine {
  public static class GeometryUtility {
-  public static Plane[] CalculateFrustumPlanes(Camera camera) { var p = new Plane[6]; CalculateFrustumPlanes(camera, p); return p; }
   public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
-  public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjection) { var p = new Plane[6]; CalculateFrustumPlanes(worldToProjection, p); return p; }
   // Planes from the rows of the clip matrix, normals pointing inward: left, right, bottom, top, near, far.
   public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes) {
    if (planes == null) throw new ArgumentNullException(nameof(planes));

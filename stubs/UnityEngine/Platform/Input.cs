@@ -50,8 +50,6 @@ namespace UnityEngine {
   /// <summary>Mouse button 0 (left), 1 (right) or 2 (middle).</summary>
   internal static void SetMouseButton(int button, bool down) => SetKey(MouseKey(button), down);
   internal static void AddScroll(float delta) => pendingScroll += delta;
-  /// <summary>Replaces all fingers; after the frame that shows them, Began/Moved become Stationary and Ended/Canceled go away.</summary>
-  internal static void SetTouches(Touch[] fingers) { live.Clear(); if (fingers != null) live.AddRange(fingers); }
   /// <summary>Begins, moves or ends one finger (position null keeps the last one); deltaPosition follows from moves.</summary>
   internal static void SetTouch(int fingerId, TouchPhase phase, Vector2? position) {
    int i = live.FindIndex(t => t.fingerId == fingerId);

@@ -14,7 +14,6 @@ namespace UnityEngine {
    set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
   }
 
-  internal static void SetSize(int w, int h) { width = w; height = h; }
   /// <summary>Back to the full screen as safe area.</summary>
   internal static void ResetSafeArea() => safe = null;
  }

@@ -57,7 +57,6 @@ namespace UnityEngine {
    get => points.Length;
    set { var p = new Vector3[System.Math.Max(0, value)]; System.Array.Copy(points, p, System.Math.Min(points.Length, p.Length)); points = p; }
   }
-  public void SetPosition(int index, Vector3 position) { var p = (Vector3[])points.Clone(); p[index] = position; points = p; }
   public void SetPositions(Vector3[] positions) { var p = (Vector3[])points.Clone(); for (int i = 0; i < positions.Length && i < p.Length; i++) p[i] = positions[i]; points = p; }
   internal override Bounds WorldBounds() {
    if (points.Length == 0) return base.WorldBounds();

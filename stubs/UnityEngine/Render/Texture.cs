@@ -20,7 +20,6 @@ namespace UnityEngine {
    if (x < 0 || y < 0 || x >= w || y >= h) return;
    pixels ??= new Color[w * h]; pixels[y * w + x] = color;
   }
-  public Color GetPixel(int x, int y) => pixels == null || w == 0 || h == 0 ? default : pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
   public void Apply() { }
   internal override Object CloneForInstantiate() { var t = (Texture2D)base.CloneForInstantiate(); t.pixels = (Color[])pixels?.Clone(); return t; }
  }

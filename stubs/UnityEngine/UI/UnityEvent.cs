@@ -5,8 +5,6 @@ namespace UnityEngine.Events {
  public class UnityEvent {
   readonly List<UnityAction> listeners = new List<UnityAction>();
   public void AddListener(UnityAction call) { if (call != null) listeners.Add(call); }
-  public void RemoveListener(UnityAction call) => listeners.Remove(call);
-  public void RemoveAllListeners() => listeners.Clear();
   /// <summary>Calls every listener in the order added; a listener added or removed during the call takes effect next time.</summary>
   public void Invoke() { foreach (var call in listeners.ToArray()) call(); }
  }
