@@ -11,15 +11,7 @@ namespace Garrito.Universe.Tests {
  public class CityTests {
   static NativeCity Open(out Commands game, params string[] clearedPrefs) {
    foreach (var key in clearedPrefs) PlayerPrefs.DeleteKey(key);
-   NativeNavigation.CityEntry = "square";
-   game = Game.Open("NativeCity", 60);
-   var city = Game.Find<NativeCity>();
-   Assert.True(city.Ready);
-   return city;
-  }
-
-  static void Teleport(NativeCity city, Commands game, float x, float z) {
-   city.Visitor.SpawnPoint = new Vector3(x, .3f, z); city.Visitor.ResetVisitor(); game.Frames(6);
+   return Game.OpenCity(out game);
   }
 
   static readonly Vector3 West = new Vector3(-1, 0, 0);
@@ -129,11 +121,11 @@ namespace Garrito.Universe.Tests {
   [Fact] public void StreamingLoadsInsideRadiusPlus30AndUnloadsBeyondRadiusPlus65() {
    var city = Open(out var game);
    // salon: centre (42, 28), radius 12
-   Teleport(city, game, 42 - 43, 28); Assert.False(city.IsDistrictLoaded("salon"));
-   Teleport(city, game, 42 - 41, 28); Assert.True(city.IsDistrictLoaded("salon"));
-   Teleport(city, game, 42 - 76, 28); Assert.True(city.IsDistrictLoaded("salon"));
-   Teleport(city, game, 42 - 78, 28); Assert.False(city.IsDistrictLoaded("salon"));
-   Teleport(city, game, 42 - 60, 28); Assert.False(city.IsDistrictLoaded("salon"));
+   Game.Teleport(city, game, 42 - 43, 28); Assert.False(city.IsDistrictLoaded("salon"));
+   Game.Teleport(city, game, 42 - 41, 28); Assert.True(city.IsDistrictLoaded("salon"));
+   Game.Teleport(city, game, 42 - 76, 28); Assert.True(city.IsDistrictLoaded("salon"));
+   Game.Teleport(city, game, 42 - 78, 28); Assert.False(city.IsDistrictLoaded("salon"));
+   Game.Teleport(city, game, 42 - 60, 28); Assert.False(city.IsDistrictLoaded("salon"));
   }
 
   [Fact] public void MusicPanelEnablesSavesChangesTrackAndFollowsSpeakers() {
@@ -153,11 +145,11 @@ namespace Garrito.Universe.Tests {
    Assert.Equal(1, PlayerPrefs.GetInt("native.music.boulevard"));
    Assert.Contains("Бульвар Новы\nУтро на бульваре · 2 / 2", Game.Texts());
    Assert.Equal("boulevard-2", music.LoadedTrack(0));
-   Teleport(city, game, 0, 50); game.Frames(10);
+   Game.Teleport(city, game, 0, 50); game.Frames(10);
    Assert.Contains("Palm Reserve · тишина", Game.Texts());
-   Teleport(city, game, -76, -18); game.Frames(10);
+   Game.Teleport(city, game, -76, -18); game.Frames(10);
    Assert.Contains("Тихая зона", Game.Texts());
-   Teleport(city, game, 62, -30); game.Frames(10);
+   Game.Teleport(city, game, 62, -30); game.Frames(10);
    Assert.Contains("Гавань\nВечерняя гавань · 1 / 2", Game.Texts());
    game.Run("click Выключить музыку");
    Assert.Equal(0, PlayerPrefs.GetInt("native.music.enabled"));

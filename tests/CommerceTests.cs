@@ -15,8 +15,8 @@ namespace Garrito.Universe.Tests {
 
   /// <summary>Jumps from the square to a place (Esc, its key), walks to a counter and opens it with E.</summary>
   static NativeCityCommerce Counter(out Commands game, string place, string walk, string prompt) {
-   NativeNavigation.CityEntry = "square"; NativeAccount.Invalidate();
-   game = Game.Open("NativeCity", 60);
+   NativeAccount.Invalidate();
+   Game.OpenCity(out game);
    game.Run("key Escape"); game.Run("key " + place); game.Frames(60);
    foreach (var step in walk.Split(';')) game.Run(step);
    Assert.Contains(prompt, Game.Texts());

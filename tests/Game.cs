@@ -24,6 +24,21 @@ namespace Garrito.Universe.Tests {
    return commands;
   }
 
+  /// <summary>The city entered at the square, ready for the visitor.</summary>
+  public static NativeCity OpenCity(out Commands game) {
+   NativeNavigation.CityEntry = "square";
+   game = Open("NativeCity", 60);
+   var city = Find<NativeCity>();
+   Xunit.Assert.True(city.Ready);
+   return city;
+  }
+
+  /// <summary>Puts the city's visitor at (x, z), facing yaw when given, and lets the districts follow.</summary>
+  public static void Teleport(NativeCity city, Commands game, float x, float z, float? yaw = null) {
+   city.Visitor.SpawnPoint = new Vector3(x, .3f, z); if (yaw.HasValue) city.Visitor.SpawnYaw = yaw.Value;
+   city.Visitor.ResetVisitor(); game.Frames(6);
+  }
+
   public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
   public static string[] Texts() => UiQuery.Texts().Select(t => t.text).ToArray();
   public static string[] Buttons() => UiQuery.Buttons().Select(UiQuery.Label).ToArray();

@@ -7,16 +7,9 @@ namespace Garrito.Universe.Tests {
  public class VenueTests {
   /// <summary>Starts the city on the square and takes the place key from the places list.</summary>
   static NativeCity Go(out Commands game, string key) {
-   NativeNavigation.CityEntry = "square";
-   game = Game.Open("NativeCity", 60);
-   var city = Game.Find<NativeCity>();
-   Assert.True(city.Ready);
+   var city = Game.OpenCity(out game);
    game.Run("key Escape"); game.Run("key " + key); game.Frames(60);
    return city;
-  }
-
-  static void Teleport(NativeCity city, Commands game, float x, float z, float yaw = 270) {
-   city.Visitor.SpawnPoint = new Vector3(x, .3f, z); city.Visitor.SpawnYaw = yaw; city.Visitor.ResetVisitor(); game.Frames(3);
   }
 
   static Vector3 At(NativeCity city) => city.Visitor.transform.position;
@@ -110,7 +103,7 @@ namespace Garrito.Universe.Tests {
    var crowd = city.Hall.Crowd;
    var halted = crowd.Walkers[0]; var walking = crowd.Walkers[2];
    var ahead = NativeHallCrowd.Route(halted.progress + .6f, 0);
-   Teleport(city, game, ahead.x, ahead.z);
+   Game.Teleport(city, game, ahead.x, ahead.z, 270);
    Vector3 stopped = halted.position, moving = walking.position;
    game.Frames(60);
    Assert.True(halted.stationary); Assert.Equal(stopped, halted.position);
@@ -181,9 +174,9 @@ namespace Garrito.Universe.Tests {
   [Fact] public void SitRefusesFarOrObscuredAndKeepsTheFirstWalkingSpotAcrossRows() {
    var city = Go(out var game, "H");
    var hall = city.Hall;
-   Teleport(city, game, -60, -18);
+   Game.Teleport(city, game, -60, -18, 270);
    Assert.False(hall.Sit(2));
-   Teleport(city, game, -78, -21, 200);
+   Game.Teleport(city, game, -78, -21, 200);
    game.Run("key Escape");
    Assert.False(hall.Sit(2));
    game.Run("key Escape");
