@@ -65,7 +65,7 @@ namespace Garrito.Universe
             Label(controls, "WASD / стрелки — идти   ·   Shift — быстрее   ·   ПКМ — обзор   ·   Колесо — масштаб   ·   C — камера", new Vector2(14f,-11f), new Vector2(780f,26f), 14);
             // The guided walk starts only once the world reports ready, so an early Enter or click
             // does nothing.
-            var guide = ButtonAt(canvasObject.transform, "Войти в отель  ·  Enter", new Vector2(1f,0f), new Vector2(1f,0f), new Vector2(-24f,24f), new Vector2(250f,44f), () => { if (World.Ready) World.Visitor.WalkToLobby(); });
+            var guide = ButtonAt(canvasObject.transform, "Войти в отель  ·  Enter", new Vector2(1f,0f), new Vector2(1f,0f), new Vector2(-24f,24f), new Vector2(250f,44f), () => { if (World.Ready) World.Visitor.WalkToLobby(); EventSystem.current.SetSelectedGameObject(null); });
             guideText = guide.GetComponentInChildren<Text>();
 
             // The menu is created last so it draws over the header, controls and guide button,

@@ -232,7 +232,7 @@ namespace Garrito.Universe
             if(immediate)
                 view.transform.SetPositionAndRotation(destination,rotation);
         }
-        public void ToggleCatalog(){ catalog.SetActive(!catalog.activeSelf); if(catalog.activeSelf){intent=false;if(video)video.Pause();State="Выбор фильма";} }
+        public void ToggleCatalog(){ catalog.SetActive(!catalog.activeSelf); if(catalog.activeSelf){chrome.SetActive(true);hidden=false;intent=false;if(video)video.Pause();State="Выбор фильма";} }
         public void ToggleChrome(){hidden=!hidden;chrome.SetActive(!hidden);hideAt=Time.unscaledTime+5f;}
         public void Suspend(){intent=false;if(video)video.Pause();Save();State="Пауза";}
         public void Leave(){Save();DisposePlayer();NativeNavigation.Go("Universe");}

@@ -14,10 +14,10 @@ namespace Garrito.Universe
             // bounds fall inside the size window is used.
             foreach (var renderer in GetComponentsInChildren<MeshRenderer>())
             {
-                var b = renderer.GetComponent<MeshFilter>().sharedMesh.bounds;
-                // The checks use the raw mesh bounds, ignoring transform scale. A mesh outside the
+                // The checks use the mesh bounds scaled by the transform's lossyScale. A mesh outside the
                 // window on any axis is skipped.
-                if (b.size.x < 4.5f || b.size.x > 5.1f || b.size.y < 2.5f || b.size.y > 2.9f || b.size.z > 1.5f) continue;
+                var b = Vector3.Scale(renderer.GetComponent<MeshFilter>().sharedMesh.bounds.size, renderer.transform.lossyScale);
+                if (b.x < 4.5f || b.x > 5.1f || b.y < 2.5f || b.y > 2.9f || b.z > 1.5f) continue;
                 screenRenderer = renderer; posterMaterial = renderer.sharedMaterial;
                 screen = new Material(Resources.Load<Material>("Native/CinemaScreen"));
                 // A y scale of -1 with an offset of 1 flips the video vertically, so frames appear

@@ -112,6 +112,16 @@ namespace Garrito.Universe.Tests {
    Assert.True(Game.Find<NativeCinema>().Muted);
   }
 
+  [Fact] public void ProgrammeOpenedWhileThePanelsHideShowsThem() {
+   var cinema = Open(out var game);
+   game.Run("click Смотреть · Space");
+   game.Frames(60 * 6);
+   Assert.DoesNotContain("В космос", Game.Buttons());
+   game.Run("key M");
+   Assert.Contains("1 · Последний сигнал", Game.Buttons());
+   Assert.StartsWith("Последний сигнал · Выбор фильма", Status);
+  }
+
   [Fact] public void PausingTheAppSavesTheTimeAndComingBackResumes() {
    var cinema = Open(out var game);
    game.Run("click Смотреть");

@@ -40,6 +40,17 @@ namespace Garrito.Universe.Tests {
    Assert.True(hub.Selected >= 0);
   }
 
+  [Fact] public void CinemaPlanetPlaysItsLoopOnTheFallbackScreen() {
+   Game.Open("Universe");
+   var cinema = UnityEngine.Object.FindAll<PlanetTarget>().First(t => t.name == "cinema");
+   var video = cinema.GetComponent<UnityEngine.Video.VideoPlayer>();
+   Assert.EndsWith("matrix-planet-loop.mp4", video.url);
+   Assert.True(video.isPrepared && video.isPlaying);
+   var cubes = cinema.GetComponentsInChildren<MeshRenderer>().Where(r => r.name == "Cube").ToList();
+   Assert.Same(video.targetTexture, cubes[0].sharedMaterial.GetTexture("_BaseMap"));
+   Assert.All(cubes.Skip(1), seat => Assert.Null(seat.sharedMaterial.GetTexture("_BaseMap")));
+  }
+
   [Fact] public void DirectoryArrowsAndAClickInTheViewSelectAPlanet() {
    var game = Game.Open("Universe"); var hub = Game.Find<UniverseHub>();
    game.Run("key Tab");

@@ -152,6 +152,14 @@ namespace Garrito.Universe.Tests {
    Assert.False(World.Visitor.GuidedWalk);
   }
 
+  [Fact] public void EnterStopsTheWalkStartedByTheGuideButton() {
+   var game = Open(30);
+   game.Run("click Войти в отель"); game.Frames(30);
+   game.Run("key Return");
+   Assert.False(World.Visitor.GuidedWalk);
+   Assert.Contains("Войти в отель  ·  Enter", Game.Buttons());
+  }
+
   [Fact] public void LobbyZoneHoldsAFailedLoadAndDoesNotAlternateInItsBand() {
    var game = Open(30);
    var lobby = World.Lobby;
