@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Garrito.Player;
 using UnityEngine;
@@ -119,7 +120,13 @@ namespace Garrito.Universe.Tests {
    var mic = Child(interview, "prop-tv-microphone(Clone)");
    Assert.Equal(hand.position, mic.position);
    Vector3 reach = hand.position; Quaternion turn = head.localRotation;
-   game.Frames(30);
+   // Each frame's small turn lands on the rig's pose, so a head never drifts from where it started.
+   var heads = new[] { journalist, Child(interview, "Guest"), Child(interview, "Camera operator") }.Select(actor => Child(actor, "Head")).ToArray();
+   var start = heads.Select(h => h.localRotation).ToArray();
+   for (int frame = 0; frame < 600; frame += 30) {
+    game.Frames(30);
+    for (int i = 0; i < heads.Length; i++) Assert.InRange(2 * Math.Acos(Math.Min(1, Math.Abs(Quaternion.Dot(start[i], heads[i].localRotation)))) * Mathf.Rad2Deg, 0, 8);
+   }
    Assert.Equal(hand.position, mic.position);
    Assert.NotEqual(reach, hand.position); Assert.NotEqual(turn, head.localRotation);
   }

@@ -114,11 +114,12 @@ namespace Garrito.Player {
    // The visitor's body and the personal accessories NativeAvatarStyle hung on its bones.
    if (visitor && visitor.Body) output.WriteLine("  body " + visitor.Body.name + string.Concat(visitor.Body.GetComponentsInChildren<Transform>()
     .Where(t => t.name.StartsWith("Personal ")).Select(t => " · " + t.name + " on " + t.parent.name)));
-   // Other people within 12 m: the object that places them, their body and its facing.
+   // Other people within 12 m: the object that holds them, their body, and where that body stands and faces
+   // (a holder places some people; others walk their body inside a resting holder).
    if (visitor) foreach (var walk in UnityEngine.Object.FindAll<WalkAnimation>()) {
-    var holder = walk.transform.parent;
-    if (!holder || walk.transform.IsChildOf(visitor.transform) || Vector3.Distance(holder.position, p) > 12) continue;
-    output.WriteLine($"  person {holder.name} · {walk.name} ({holder.position.x:0.0}, {holder.position.y:0.0}, {holder.position.z:0.0}) facing {holder.eulerAngles.y:0.0}");
+    var holder = walk.transform.parent; var at = walk.transform.position;
+    if (!holder || walk.transform.IsChildOf(visitor.transform) || Vector3.Distance(at, p) > 12) continue;
+    output.WriteLine($"  person {holder.name} · {walk.name} ({at.x:0.0}, {at.y:0.0}, {at.z:0.0}) facing {walk.transform.eulerAngles.y:0.0}");
    }
   }
  }

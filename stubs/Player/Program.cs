@@ -1,5 +1,6 @@
 // Player stand-in: the start. Builds the named scene (Universe by default), runs frames paced to
-// Application.targetFrameRate and reads typed commands from standard input, one a line.
+// Application.targetFrameRate, each given the real time since the previous one (at most 1/3 s, as the
+// engine caps a long frame), and reads typed commands from standard input, one a line.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -15,9 +16,10 @@ namespace Garrito.Player {
    Scenes.Register();
    if (!SceneManager.Builders.ContainsKey(scene)) { Console.Error.WriteLine("unknown scene " + scene + "; scenes: " + string.Join(", ", SceneManager.Builders.Keys)); return 2; }
    SceneManager.LoadSceneAsync(scene);
-   var clock = Stopwatch.StartNew(); double next = 0;
+   var clock = Stopwatch.StartNew(); double next = 0, last = 0;
    var commands = new Commands(Console.Out);
-   commands.RunFrames = n => { for (int i = 0; i < n && !EngineLoop.QuitRequested; i++) { Pace(clock, ref next, commands.FrameTime); EngineLoop.Frame(commands.FrameTime); } };
+   commands.RunFrames = n => { for (int i = 0; i < n && !EngineLoop.QuitRequested; i++) { Pace(clock, ref next, commands.FrameTime);
+    double now = clock.Elapsed.TotalSeconds; EngineLoop.Frame((float)Math.Min(now - last, 1.0 / 3)); last = now; } };
    var lines = new BlockingCollection<string>();
    new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
    while (!EngineLoop.QuitRequested) {

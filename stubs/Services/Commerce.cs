@@ -4,7 +4,8 @@
 // starter coins are credited once. A repeated requestId answers the first result and charges nothing again.
 // Errors: 401 without a session; 400 malformed; 403 another account; 409 not enough funds, owned item or a
 // requestId used for another operation; 429 over 30 writes a minute. 4xx replies carry an `error` text.
-// POST https://portal.example/stand-in/commerce/lose-reply makes the next write be carried out and its reply dropped.
+// POST https://portal.example/stand-in/commerce/lose-reply drops the reply of the next write, which is
+// carried out all the same; a next write that is refused takes the switch off with it.
 using System.Runtime.CompilerServices;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -60,6 +61,7 @@ static class Commerce
         });
         commerce.MapPost("/{action}", async (HttpContext c, string action) => {
             if (action is not ("welcome" or "bank-exchange" or "shop-buy")) return Results.NotFound();
+            bool lose; lock (gate) { lose = loseReply; loseReply = false; }
             if (!Portal.SignedIn(c)) return Error(401, "Войди в аккаунт.");
             JsonNode body = null; try { body = await JsonNode.ParseAsync(c.Request.Body); } catch (JsonException) { }
             string result;
@@ -67,11 +69,11 @@ static class Commerce
             {
                 var outcome = Apply(action, body, Of(Portal.UserId), out result);
                 if (outcome != null) return outcome;
-                if (loseReply) { loseReply = false; c.Abort(); return Results.Empty; }
+                if (lose) { c.Abort(); return Results.Empty; }
             }
             return Results.Content(result, "application/json");
         });
-        app.MapPost("/stand-in/commerce/lose-reply", () => { loseReply = true; return Results.NoContent(); }).RequireHost("portal.example");
+        app.MapPost("/stand-in/commerce/lose-reply", () => { lock (gate) loseReply = true; return Results.NoContent(); }).RequireHost("portal.example");
     }
 
     /// <summary>Carries out one write; returns the failure, or null with the Result's JSON in result.</summary>

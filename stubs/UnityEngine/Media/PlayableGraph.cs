@@ -1,4 +1,5 @@
-// Engine stand-in: PlayableGraph and DirectorUpdateMode, a graph handle that keeps its state (it evaluates no pose).
+// Engine stand-in: PlayableGraph and DirectorUpdateMode, a graph handle that keeps its state; Evaluate writes
+// back the rig pose each animation output noted when it was made (the pose a blank clip holds).
 using System.Collections.Generic;
 
 namespace UnityEngine.Playables
@@ -14,6 +15,7 @@ namespace UnityEngine.Playables
             public DirectorUpdateMode updateMode = DirectorUpdateMode.GameTime;
             public bool playing, destroyed;
             public readonly List<Animations.AnimationClipPlayable> playables = new List<Animations.AnimationClipPlayable>();
+            public readonly List<Animations.AnimationPlayableOutput> outputs = new List<Animations.AnimationPlayableOutput>();
         }
 
         internal Graph graph;
@@ -22,8 +24,9 @@ namespace UnityEngine.Playables
         public bool IsValid() => graph != null && !graph.destroyed;
         public void SetTimeUpdateMode(DirectorUpdateMode value) => Valid().updateMode = value;
         public void Play() => Valid().playing = true;
-        // Moves the local time of every clip playable in the graph on by deltaTime.
-        public void Evaluate(float deltaTime = 0f) { foreach (var playable in Valid().playables) playable.Advance(deltaTime); }
+        // Moves the local time of every clip playable in the graph on by deltaTime, then writes each output's pose,
+        // so a script's change to a bone after the last Evaluate lasts until the next.
+        public void Evaluate(float deltaTime = 0f) { foreach (var playable in Valid().playables) playable.Advance(deltaTime); foreach (var output in graph.outputs) output.WritePose(); }
         public void Destroy() => Valid().destroyed = true;
 
         Graph Valid()
