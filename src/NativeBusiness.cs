@@ -240,8 +240,8 @@ namespace Garrito.Universe
                 else
                     Box("Dark stage rear wall", new Vector3(0, y + 2.5f, 18.9f), new Vector3(49, 4.9f, .25f), dark, false);
                 // The outer walls and glass on the upper floors have no colliders.
-                Box("West wall", new Vector3(-24, y + 2.5f, 0), new Vector3(.3f, 4.9f, 38), frame, false);
-                Box("East wall", new Vector3(24, y + 2.5f, 0), new Vector3(.3f, 4.9f, 38), frame, false);
+                Box("West wall", new Vector3(-24, y + 2.5f, 0), new Vector3(.3f, 4.9f, 38), frame, level == 0);
+                Box("East wall", new Vector3(24, y + 2.5f, 0), new Vector3(.3f, 4.9f, 38), frame, level == 0);
                 for (int side = -1; side <= 1; side += 2)
                 {
                     Box("Glass front bay", new Vector3(side * 13, y + 2.5f, -18.9f), new Vector3(21, 4.5f, .09f), glass, false);
@@ -345,7 +345,7 @@ namespace Garrito.Universe
             }
             Box("Vision mixer", new Vector3(-11, y + 1.3f, 0), new Vector3(12, .18f, 2), frame, false);
             for (int button = -17; button <= -5; button += 2)
-                Box("Mixer key", new Vector3(button, y + 1.45f, 0), new Vector3(.8f, .1f, .7f), button % 4 == 0 ? rose : gold, false);
+                Box("Mixer key", new Vector3(button, y + 1.45f, 0), new Vector3(.8f, .1f, .7f), (button + 1) % 4 == 0 ? rose : gold, false);
         }
 
         void BuildBroadcast()
@@ -486,11 +486,11 @@ namespace Garrito.Universe
             {
                 (new Vector3(-9,.06f,-10), new Vector3(-18,.06f,-10)), (new Vector3(9,.06f,-9), new Vector3(18,.06f,-9)),
                 (new Vector3(-18,5.06f,1), new Vector3(-4,5.06f,1)), (new Vector3(4,5.06f,1), new Vector3(18,5.06f,1)),
-                (new Vector3(-9,5.06f,9), new Vector3(-9,5.06f,9)), (new Vector3(11,5.06f,8), new Vector3(11,5.06f,8)),
+                (new Vector3(-9,5.06f,9), new Vector3(-9,5.06f,9)), (new Vector3(11,5.06f,5.2f), new Vector3(11,5.06f,5.2f)),
                 (new Vector3(-12,10.06f,2), new Vector3(-12,10.06f,2)), (new Vector3(11,10.06f,2), new Vector3(11,10.06f,2)),
                 (new Vector3(0,.06f,25), new Vector3(0,.06f,50)), (new Vector3(11,.06f,29), new Vector3(17,.06f,29)),
-                (new Vector3(-14,.06f,59), new Vector3(-14,.06f,59)), (new Vector3(14,.06f,42), new Vector3(14,.06f,42)),
-                (new Vector3(14,.06f,59), new Vector3(14,.06f,59))
+                (new Vector3(-14,.56f,60.2f), new Vector3(-14,.56f,60.2f)), (new Vector3(14,.06f,42), new Vector3(14,.06f,42)),
+                (new Vector3(14,.06f,61), new Vector3(14,.06f,61))
             };
             for (int n = 0; n < places.Length; n++)
             {

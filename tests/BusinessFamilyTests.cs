@@ -102,6 +102,14 @@ namespace Garrito.Universe.Tests {
    }
   }
 
+  [Fact] public void OnlyTheLobbyHasSolidSideWallsAndStandingResidentsStandClearOfFurniture() {
+   Business();
+   var colliders = Object.FindAll<Collider>().Where(c => c.enabled).ToList();
+   Assert.Equal(new[] { 2.5f, 2.5f }, colliders.Where(c => c.name == "West wall" || c.name == "East wall").Select(c => c.bounds.center.y));
+   foreach (var resident in Object.FindAll<PromenadeResident>().Where(r => r.A == r.B))
+    Assert.DoesNotContain(colliders, c => !c.transform.IsChildOf(resident.transform) && c.bounds.Contains(resident.Body.position + Vector3.up * .3f));
+  }
+
   [Fact] public void VisitIgnoresIndicesOutOfRange() {
    var media = Business(); media.Visit(2); var at = media.Visitor.transform.position;
    media.Visit(-1); media.Visit(11);
