@@ -75,9 +75,10 @@ namespace Garrito.Universe {
     }
     routesView=new GameObject("Transit routes"); routesView.transform.SetParent(worlds,false);
     NativeTransitNetwork.Build(routesView.transform,catalog,baseMaterial,NativeDevice.Mobile);
-    // Selected starts at the "city" index, or -1 if there is none. ready is also set here, so
-    // keyboard selection and Nova requests wait until loading is finished.
-    ready=true; Selected=System.Array.FindIndex(catalog.planets,p=>p.id=="city");
+    // Selected starts at the "city" index, or -1 if there is none, unless a card was opened while
+    // loading. ready is also set here, so keyboard selection and Nova requests wait until loading
+    // is finished.
+    ready=true; if(!planetCard.activeSelf) Selected=System.Array.FindIndex(catalog.planets,p=>p.id=="city");
   }
   void BuildUI() {
    // Keep action and information layers separate: mobile uses a letterboxed scroll container,
@@ -252,15 +253,15 @@ namespace Garrito.Universe {
    // Fit every visible mesh, including large local planet models, rather than only the coarse game radius.
    var bounds=new Bounds(p,Vector3.one*catalog.planets[Selected].radius*2);
    // Disabled renderers are skipped so hidden parts of a model do not inflate the fit. The box
-   // starts from the catalog radius, so a model with no renderers still gets a sensible size.
-   foreach(var r in models[Selected].GetComponentsInChildren<Renderer>()) if(r.enabled)bounds.Encapsulate(r.bounds);
+   // starts from the catalog radius, so a model with no renderers, or not loaded yet, still gets a sensible size.
+   if(Selected<models.Count) foreach(var r in models[Selected].GetComponentsInChildren<Renderer>()) if(r.enabled)bounds.Encapsulate(r.bounds);
    // Distance at which a sphere of radius extents.magnitude just fits the vertical field of view,
    // pulled in by 8%. Clamped to 19..90 so tiny worlds are not approached too closely and huge
    // models do not push past the overview range.
    targetDistance=Mathf.Clamp(bounds.extents.magnitude/Mathf.Sin(cameraView.fieldOfView*.5f*Mathf.Deg2Rad)*.92f,19,90);
    // Shifts the focus sideways along the camera's right axis, at most 3.3 units, so the planet
    // sits left of centre and is not covered by the card anchored on the right.
-   targetFocus=bounds.center+Quaternion.Euler(-targetPitch,targetYaw,0)*Vector3.right*Mathf.Min(3.3f,targetDistance*.12f);
+   targetFocus=bounds.center+Quaternion.Euler(-targetPitch,targetYaw,0)*Vector3.left*Mathf.Min(3.3f,targetDistance*.12f);
   }
   void Update() {
    // The whole camera and input loop pauses while the account panel is open.
