@@ -57,8 +57,8 @@ namespace Garrito.Universe{public sealed class NativeCityCommerce:MonoBehaviour{
    // The choice is copied into a local so each button's lambda keeps its own value rather than the
    // loop index.
    for(int i=0;i<4;i++){int choice=new[]{1,5,10,50}[i];var b=NativeUI.Button(body.transform,(amount==choice?"• ":"")+choice+" шт.",new Vector2(i*165,-49),new Vector2(157,44),()=>{amount=choice;Draw();});b.interactable=!Client.Busy&&!hasRetry;}
-   // Without a snapshot the shown coin total assumes a rate of 100, e.g. 5 bottles show 500 coins.
-   var exchange=NativeUI.Button(body.transform,string.Format("Обменять {0} → {1:N0} монет",amount,amount*(state?.exchangeRate??100)),new Vector2(0,-106),new Vector2(652,50),()=>Confirm(Client.Prepare("bank-exchange",amount,null),string.Format("Обменять {0} бутылочек?\nТы получишь {1:N0} Fresh Coins.\nБутылочки будут списаны с личного счёта.",amount,amount*(state?.exchangeRate??100))));
+   // Without a snapshot the shown coin total uses the catalogue's rate, as the header above does.
+   var exchange=NativeUI.Button(body.transform,string.Format("Обменять {0} → {1:N0} монет",amount,amount*(state?.exchangeRate??Client.Catalogue.exchangeRate)),new Vector2(0,-106),new Vector2(652,50),()=>Confirm(Client.Prepare("bank-exchange",amount,null),string.Format("Обменять {0} бутылочек?\nТы получишь {1:N0} Fresh Coins.\nБутылочки будут списаны с личного счёта.",amount,amount*(state?.exchangeRate??Client.Catalogue.exchangeRate))));
    // This reads state.bottles only when valid is true, which already requires a snapshot.
    exchange.interactable=valid&&state.bottles.balance>=amount;
    // The welcome bonus button appears only while the account's housing record shows it unclaimed.

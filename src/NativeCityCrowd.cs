@@ -58,8 +58,8 @@ void ChooseTarget(Walker walker){
  var node=map.nodes[walker.node];float best=-100;int choice=node.edges[0];
  var forward=Quaternion.Euler(0,walker.yaw,0)*Vector3.forward;
  foreach(int edge in node.edges){
-  // Forward-facing edges score higher, with random noise; going back to the previous target costs
-  // 0.5.
+  // Forward-facing edges score higher, with random noise; going back along the edge just walked
+  // (target still names the node it came from) costs 0.5.
   float score=Vector3.Dot((map.nodes[edge].Position-walker.position).normalized,forward)*1.3f+(float)random.NextDouble();
   if(edge==walker.target)score-=.5f;if(score>best){best=score;choice=edge;}}
  walker.target=choice;}
@@ -75,7 +75,7 @@ public void Simulate(float dt){
  for(int i=0;i<Population;i++){var actor=agents[i];actor.previous=actor.position;int c=Cell(actor.position);next[i]=heads[c];heads[c]=i;}
  for(int i=0;i<Population;i++){
   var actor=agents[i];var delta=map.nodes[actor.target].Position-actor.position;float distance=delta.magnitude;
-  if(distance<0.04f){actor.node=actor.target;ChooseTarget(actor);delta=map.nodes[actor.target].Position-actor.position;distance=delta.magnitude;}
+  if(distance<0.04f){int from=actor.node;actor.node=actor.target;actor.target=from;ChooseTarget(actor);delta=map.nodes[actor.target].Position-actor.position;distance=delta.magnitude;}
   Vector3 step=delta.normalized*Mathf.Min(distance,actor.speed*dt),wanted=actor.position+step;
   // local repulsion keeps actors from overlapping while preserving waypoint movement
   bool blocked=false;int c=Cell(actor.position);

@@ -90,7 +90,7 @@ namespace Garrito.Universe
                     yield return null;
                 }
                 if (request.result != UnityWebRequest.Result.Success)
-                { Failure("Ошибка загрузки. Повторите позже."); yield break; }
+                { Failure("Ошибка загрузки. Повторите позже.", work); yield break; }
             }
             label.text = "Проверяем файл…";
             yield return null;
@@ -106,18 +106,18 @@ namespace Garrito.Universe
                 }
             }
             catch (Exception e) { Debug.LogWarning("Garrito update verification failed: " + e.Message); }
-            if (!valid) { Failure("Файл обновления не прошёл проверку."); yield break; }
+            if (!valid) { Failure("Файл обновления не прошёл проверку.", work); yield break; }
 
             // The parent of dataPath must be an existing .app bundle, otherwise no install is
             // tried.
             var appPath = Directory.GetParent(Application.dataPath)?.FullName;
             if (string.IsNullOrEmpty(appPath) || !appPath.EndsWith(".app", StringComparison.OrdinalIgnoreCase) || !Directory.Exists(appPath))
-            { Failure("Не удалось найти установленное приложение."); yield break; }
+            { Failure("Не удалось найти установленное приложение.", work); yield break; }
             var script = Path.Combine(work, "install.sh");
             var log = Path.Combine(work, "install.log");
-            File.WriteAllText(script, Script(appPath, zip, work, log, Process.GetCurrentProcess().Id), new UTF8Encoding(false));
             try
             {
+                File.WriteAllText(script, Script(appPath, zip, work, log, Process.GetCurrentProcess().Id), new UTF8Encoding(false));
                 // The script path is escaped as one argument for /bin/sh.
                 Process.Start(new ProcessStartInfo("/bin/sh", "\"" + script.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")
                 { UseShellExecute = false, CreateNoWindow = true });
@@ -125,7 +125,7 @@ namespace Garrito.Universe
                 // The script waits for this process to exit before it replaces the bundle.
                 Application.Quit();
             }
-            catch (Exception e) { Debug.LogWarning("Garrito update install failed: " + e.Message); Failure("Не удалось запустить установку."); }
+            catch (Exception e) { Debug.LogWarning("Garrito update install failed: " + e.Message); Failure("Не удалось запустить установку.", work); }
         }
 
         /// <summary>
@@ -147,13 +147,14 @@ namespace Garrito.Universe
         }
 
         /// <summary>
-        /// Re-enables the button so the user can try again.
+        /// Re-enables the button so the user can try again, and removes the failed attempt's folder.
         /// </summary>
-        void Failure(string message)
+        void Failure(string message, string work)
         {
             label.text = message;
             updateButton.interactable = true;
             busy = false;
+            Directory.Delete(work, true);
         }
     }
 }
