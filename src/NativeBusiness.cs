@@ -78,14 +78,14 @@ namespace Garrito.Universe
             // Six point fills are placed, one on each side (x = ±11) of each level. Their heights
             // are 4.1, 9.1 and 14.1, which is 4.1 above each deck. The middle level gets a warmer
             // colour.
-            for (int offset = 0; offset < 3; offset++)
+            for (int level = 0; level < 3; level++)
             for (int side = -1; side <= 1; side += 2)
             {
-                var fill = new GameObject("Studio fill " + offset + " / " + side).AddComponent<Light>();
+                var fill = new GameObject("Studio fill " + level + " / " + side).AddComponent<Light>();
                 fill.transform.SetParent(transform, false);
-                fill.transform.localPosition = new Vector3(side * 11, offset * 5 + 4.1f, 1f);
+                fill.transform.localPosition = new Vector3(side * 11, level * 5 + 4.1f, 1f);
                 fill.type = LightType.Point; fill.range = 25; fill.intensity = NativeDevice.Mobile ? 1.3f : 2.1f;
-            fill.color = offset == 1 ? new Color(1f, .88f, .78f) : new Color(.82f, .91f, 1f);
+            fill.color = level == 1 ? new Color(1f, .88f, .78f) : new Color(.82f, .91f, 1f);
                 fill.shadows = LightShadows.None;
             }
             // All materials are built before any Build call, because Box and Cylinder read these
