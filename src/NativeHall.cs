@@ -289,8 +289,7 @@ namespace Garrito.Universe
                 if (!assets[kind, model]) { Debug.LogError("HALL_CROWD_ASSET_MISSING"); yield break; }
                 for (int lod = 0; lod < 3; lod++) batches[kind, model, lod] = new Batch();
             }
-            var json = Resources.Load<TextAsset>("Native/hall-seats").text;
-            var seats = JsonUtility.FromJson<SeatList>(json).seats;
+            var seats = JsonUtility.FromJson<SeatList>(Resources.Load<TextAsset>("Native/hall-seats").text).seats;
             BuildAudience(seats, NativeDevice.Mobile ? 80 : 160);
             AudienceCount = audience.Count;
             for (int i = 0; i < (NativeDevice.Mobile ? 8 : 16); i++)
@@ -320,7 +319,7 @@ namespace Garrito.Universe
             {
                 all[seat.id] = seat;
                 // Group starts exclude seats within 0.8 of z = -18 and the id % 64 == 31 seats.
-                // Line 287 applies the same test to every group member.
+                // The group loop below applies the same test to every group member.
                 if (Mathf.Abs(seat.z + 18) > .8f && seat.id % 64 != 31) starts.Add(seat);
             }
             // This is a Fisher–Yates shuffle with a fixed seed, so the seated crowd comes out the
@@ -431,14 +430,14 @@ namespace Garrito.Universe
         }
         private void Add(Person person, Camera camera)
         {
-            float distance = (person.position - camera.transform.position).sqrMagnitude;
+            float sqrDistance = (person.position - camera.transform.position).sqrMagnitude;
             // 12100 is 110 squared, so people farther than 110 m or outside the view frustum are
             // not drawn.
-            if (distance > 12100 || !GeometryUtility.TestPlanesAABB(planes, new Bounds(person.position + Vector3.up * .8f, Vector3.one * 2.3f))) return;
+            if (sqrDistance > 12100 || !GeometryUtility.TestPlanesAABB(planes, new Bounds(person.position + Vector3.up * .8f, Vector3.one * 2.3f))) return;
             int kind = person.sitting ? 0 : 1;
             // The LOD limits are squared distances. On mobile the switches are at 6 m and 20 m, on
             // other devices at 10 m and 32 m.
-            int lod = distance < (NativeDevice.Mobile ? 36 : 100) ? 0 : distance < (NativeDevice.Mobile ? 400 : 1024) ? 1 : 2;
+            int lod = sqrDistance < (NativeDevice.Mobile ? 36 : 100) ? 0 : sqrDistance < (NativeDevice.Mobile ? 400 : 1024) ? 1 : 2;
             var asset = assets[kind, person.model]; var batch = batches[kind, person.model, lod];
             // Each batch array holds 200 instances. The count must stay at or below that, which
             // the audience, walker and group caps keep.
