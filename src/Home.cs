@@ -342,8 +342,8 @@ public sealed class VisitorMotor : MonoBehaviour {
         // The ray starts 0.45 above the position and runs 0.9, so floor is found from 0.45 above
         // to 0.45 below the feet.
         int count = Physics.RaycastNonAlloc(position + Vector3.up * 0.45f, Vector3.down, supportHits, 0.9f, ~0, QueryTriggerInteraction.Ignore);
-        for (int hit = 0; hit < count; hit++) {
-            var found = supportHits[hit];
+        for (int i = 0; i < count; i++) {
+            var found = supportHits[i];
             // Own colliders are skipped, and normal.y ≥ 0.55 (about 57 degrees or flatter) counts
             // as floor; walls and steep slopes do not.
             if (found.collider && !found.collider.transform.IsChildOf(transform) && found.normal.y >= 0.55f) {
