@@ -11,7 +11,7 @@ namespace Garrito.Universe {
   NativeCatalog catalog; Camera cameraView; Transform worlds;
   static readonly Vector3 OverviewFocus = new Vector3(-1,3,-4);
   const float OverviewDistance = 112;
-  Vector3 focus=OverviewFocus, targetFocus=OverviewFocus; float yaw=-32, pitch=25, distance=112, targetYaw=-32, targetPitch=25, targetDistance=112;
+  Vector3 focus=OverviewFocus, targetFocus=OverviewFocus; float yaw=-32, pitch=25, distance=OverviewDistance, targetYaw=-32, targetPitch=25, targetDistance=OverviewDistance;
   readonly List<Transform> models=new List<Transform>(); readonly List<Material> pulses=new List<Material>(); GameObject routesView;
   Text title, detail, progress, entryText, novaAnswer; InputField novaQuestion; GameObject directory, planetCard;
   NativeNovaClient nova;
