@@ -106,7 +106,7 @@ namespace Garrito.Universe
             RectTransform fullRect = (RectTransform)fullRoot.transform; fullRect.anchorMin=Vector2.zero; fullRect.anchorMax=Vector2.one; fullRect.offsetMin=fullRect.offsetMax=Vector2.zero;
             var picture = new GameObject("Picture", typeof(RectTransform), typeof(RawImage), typeof(AspectRatioFitter)); picture.transform.SetParent(fullRoot.transform, false);
             fullImage = picture.GetComponent<RawImage>(); fullImage.texture = target; fullImage.raycastTarget=false;
-            AspectRatioFitter fit = picture.GetComponent<AspectRatioFitter>(); fullFit = fit; fit.aspectMode = AspectRatioFitter.AspectMode.FitInParent; fit.aspectRatio=16f/9f;
+            fullFit = picture.GetComponent<AspectRatioFitter>(); fullFit.aspectMode = AspectRatioFitter.AspectMode.FitInParent; fullFit.aspectRatio=16f/9f;
             fullRoot.SetActive(false);
 
             chrome = new GameObject("Cinema controls", typeof(RectTransform)); chrome.transform.SetParent(ui,false);
@@ -139,12 +139,12 @@ namespace Garrito.Universe
             NativeUI.Text(library, "Прогресс сохраняется на этом устройстве", new Vector2(14,-411), new Vector2(350,25), 14);
             watchText = NativeUI.Button(library,"Смотреть",new Vector2(12,-444),new Vector2(356,42),Watch).GetComponentInChildren<Text>();
         }
-        void Texture(Texture texture)
+        void ShowTexture(Texture texture)
         {
             // The texture is set both as mainTexture and as _BaseMap so the screen material picks
             // it up under URP. Ratio example: a 1920×1080 source gives 1.777…, matching the 16:9
             // frame.
-            screen.mainTexture=texture; screen.SetTexture("_BaseMap",texture); float ratio=(float)texture.width/(float)texture.height;
+            screen.mainTexture=texture; screen.SetTexture("_BaseMap",texture); float ratio=(float)texture.width/texture.height;
             screen.SetFloat("_SourceAspect",ratio); screen.SetFloat("_FrameAspect",16f/9f);
             if(fullImage){ fullImage.texture=texture; fullFit.aspectRatio=ratio; }
         }
@@ -154,10 +154,10 @@ namespace Garrito.Universe
             // is written under the old film's key.
             if(!Ready||index<0||index>=Films.Length) return; Save(); DisposePlayer();
             Selected=index; intent=false; State="Готов к просмотру"; seeking=false; var film=Films[index];
-            poster.texture=Resources.Load<Texture2D>(film.poster); Texture(poster.texture);
+            poster.texture=Resources.Load<Texture2D>(film.poster); ShowTexture(poster.texture);
             // Fits the poster into a 122×96 box: a 200×100 poster (ratio 2) is wider than 1.27, so
             // it becomes 122×61; a 100×200 poster becomes 48×96.
-            var p=((RectTransform)poster.transform); float ratio=(float)poster.texture.width/poster.texture.height; p.sizeDelta=ratio>122f/96f?new Vector2(122,122/ratio):new Vector2(96*ratio,96);
+            var p=poster.rectTransform; float ratio=(float)poster.texture.width/poster.texture.height; p.sizeDelta=ratio>122f/96f?new Vector2(122,122/ratio):new Vector2(96*ratio,96);
             filmInfo.text=film.kind+" · "+film.duration+"\n"+film.genre+"\n\n"+film.description+"\n\n"+film.credit;
             // A saved time above 5 seconds counts as worth resuming.
             watchText.text=PlayerPrefs.GetFloat(Key(),0)>5?"Продолжить просмотр":"Смотреть"; catalog.SetActive(true); chrome.SetActive(true); hidden=false;
@@ -186,7 +186,7 @@ namespace Garrito.Universe
         void OnPrepared(VideoPlayer player)
         {
             // Ignores callbacks from a player that has since been replaced or disposed.
-            if(player!=video) return; Texture(target); double resume=PlayerPrefs.GetFloat(Key(),0);
+            if(player!=video) return; ShowTexture(target); double resume=PlayerPrefs.GetFloat(Key(),0);
             // Resumes only between 5 s from the start and 5 s from the end; with a 600 s film, a
             // saved 597 s starts from the beginning.
             if(resume>5&&resume<player.length-5){seeking=true;player.time=resume;}
@@ -198,7 +198,7 @@ namespace Garrito.Universe
         {
             // The failed player is disposed so the next Watch creates a fresh one, and the poster
             // goes back on the screen.
-            if(player!=video) return; State="Не удалось открыть видео. Нажми «Смотреть», чтобы повторить."; Debug.LogWarning("GARRITO_CINEMA_VIDEO_ERROR "+Films[Selected].id+": "+message); intent=false; DisposePlayer(); Texture(poster.texture);
+            if(player!=video) return; State="Не удалось открыть видео. Нажми «Смотреть», чтобы повторить."; Debug.LogWarning("GARRITO_CINEMA_VIDEO_ERROR "+Films[Selected].id+": "+message); intent=false; DisposePlayer(); ShowTexture(poster.texture);
         }
         /// <summary>
         /// A finished film resets its saved time to 0 so it starts over next time.
