@@ -27,7 +27,7 @@ public sealed class Walker{public Vector3 position,previous;public int node,targ
 sealed class Batch{public int count;public Matrix4x4[]matrices=new Matrix4x4[Capacity];public Vector4[]frames=new Vector4[Capacity];public readonly MaterialPropertyBlock block=new MaterialPropertyBlock();}
 public Walker GetWalker(int i){return agents[i];}
 public CrowdMap Navigation{get{return map;}}
-System.Collections.IEnumerator Start(){
+IEnumerator Start(){
  hud=gameObject.AddComponent<NativeCrowdHud>();hud.Crowd=this;
  if(!SystemInfo.supportsInstancing||!SystemInfo.SupportsTextureFormat(TextureFormat.RGBAHalf)){Error="GPU-режим толпы недоступен на этом устройстве";yield break;}
  for(int i=0;i<6;i++){var request=Resources.LoadAsync<NativeCrowdAsset>("Crowd/"+NativeAvatar.Models[i]);yield return request;
@@ -42,9 +42,9 @@ System.Collections.IEnumerator Start(){
  // gets its share of the 300 slots, e.g. the first 42 slots go to boulevard.
  for(int i=0;i<Capacity;i++){int slot=i*137%Capacity;int zone=0;while(zone<9&&slot>=weights[zone]){slot-=weights[zone];zone++;}
   // A zone with no connected nodes falls back to all connected nodes.
-  var zero=zones.TryGetValue(order[zone],out var choice)?choice:all;int start=zero[random.Next(zero.Count)];
+  var pool=zones.TryGetValue(order[zone],out var nodes)?nodes:all;int start=pool[random.Next(pool.Count)];
   // spread spawns so actors do not start on top of each other
-  float best=-1; for(int sample=0;sample<24;sample++){int candidate=zero[random.Next(zero.Count)];float minimum=10000;
+  float best=-1; for(int sample=0;sample<24;sample++){int candidate=pool[random.Next(pool.Count)];float minimum=10000;
    for(int used=0;used<i;used++)minimum=Mathf.Min(minimum,(agents[used].position-map.nodes[candidate].Position).sqrMagnitude);
    // The search stops early once the nearest other actor is farther than 1.5 units (2.25 squared).
    if(minimum>best){best=minimum;start=candidate;}if(best>2.25f)break;}
@@ -79,14 +79,14 @@ public void Simulate(float dt){
   Vector3 step=delta.normalized*Mathf.Min(distance,actor.speed*dt),wanted=actor.position+step;
   // local repulsion keeps actors from overlapping while preserving waypoint movement
   bool blocked=false;int c=Cell(actor.position);
-  for(int ds=-1;ds<=1&&!blocked;ds++)for(int dx=-1;dx<=1&&!blocked;dx++){int query=c+dx+ds*160;if(query<0||query>=heads.Length)continue;
+  for(int dz=-1;dz<=1&&!blocked;dz++)for(int dx=-1;dx<=1&&!blocked;dx++){int query=c+dx+dz*160;if(query<0||query>=heads.Length)continue;
    // A move is blocked only if it lands within 0.7 units of another actor and also gets closer to
    // it, so actors already overlapping may move apart.
    int other=heads[query];while(other>=0){if(other!=i){Vector3 separation=wanted-agents[other].position;if(separation.sqrMagnitude<0.49f&&separation.sqrMagnitude<(actor.position-agents[other].position).sqrMagnitude){blocked=true;break;}}other=next[other];}}
   // Crowd must also yield to the visitor.
-  if(City&&City.Visitor){Vector3 jeep=wanted-City.Visitor.transform.position;jeep.y=0;if(jeep.sqrMagnitude<0.8f)blocked=true;}
+  if(City&&City.Visitor){Vector3 fromVisitor=wanted-City.Visitor.transform.position;fromVisitor.y=0;if(fromVisitor.sqrMagnitude<0.8f)blocked=true;}
   if(!blocked){actor.position=wanted;actor.distance+=step.magnitude;actor.yaw=Mathf.LerpAngle(actor.yaw,Mathf.Atan2(delta.x,delta.z)*Mathf.Rad2Deg,Mathf.Min(1,dt*7));actor.stuck=0;}
-  else{actor.stuck+=dt;if(actor.stuck>2){int fallback=actor.node;actor.node=actor.target;actor.target=fallback;actor.stuck=0;}}}
+  else{actor.stuck+=dt;if(actor.stuck>2){int from=actor.node;actor.node=actor.target;actor.target=from;actor.stuck=0;}}}
 }
 /// <summary>
 /// At most three 0.05-second ticks run per frame; leftover time stays in the accumulator and drives
