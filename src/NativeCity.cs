@@ -52,7 +52,7 @@ namespace Garrito.Universe
 
         IEnumerator Start()
         {
-            // The frame cap only takes effect because vSync is turned off on line 59.
+            // The frame cap only takes effect because vSync is turned off below.
             Application.targetFrameRate = NativeDevice.Mobile ? 30 : 60;
             // Touches must not also arrive as mouse events, or mobile look and walk input would be
             // handled twice.
