@@ -74,18 +74,18 @@ namespace Garrito.Universe
         /// Any value not in the allowed list, null included, becomes the fallback.
         /// </summary>
         static string Pick(string value, string fallback, params string[] options) { return Array.IndexOf(options, value) < 0 ? fallback : value; }
-        public static global::Garrito.Universe.NativeAvatar.Avatar Sanitize(global::Garrito.Universe.NativeAvatar.Avatar a) {
+        public static NativeAvatar.Avatar Sanitize(NativeAvatar.Avatar a) {
             if (a == null) return null;
             // Never pass server color strings into Object.name or material
             // setup. Unknown or hostile tokens become the demo defaults.
-            return new global::Garrito.Universe.NativeAvatar.Avatar { model = global::Garrito.Universe.NativeAvatar.Supported(a.model) ? a.model : "mark",
+            return new NativeAvatar.Avatar { model = NativeAvatar.Supported(a.model) ? a.model : "mark",
                 styling = a.styling == "salon-v1" ? "salon-v1" : null, styledHair = a.styling == "salon-v1" && a.styledHair,
                 styledOutfit = a.styling == "salon-v1" && a.styledOutfit,
                 hair = Pick(a.hair, "wave", "short", "wave", "bun"), hairColor = Pick(a.hairColor, "ink", "ink", "chestnut", "silver", "rose"),
                 outfit = Pick(a.outfit, "explorer", "explorer", "varsity", "voyager"), color = Pick(a.color, "lilac", "lilac", "mint", "coral", "night"),
                 accessory = Pick(a.accessory, "none", "none", "headphones", "pack") };
         }
-        public static void Attach(GameObject body, global::Garrito.Universe.NativeAvatar.Avatar value) {
+        public static void Attach(GameObject body, NativeAvatar.Avatar value) {
             // Sanitizing again keeps this entry point limited to known tokens whatever the caller
             // passes; the result is unchanged for values that are already sanitized.
             var a = Sanitize(value); if (a == null) return;
@@ -145,7 +145,7 @@ namespace Garrito.Universe
 
         static bool Has(string value, params string[] parts) { return parts.Any(p => value.IndexOf(p, StringComparison.OrdinalIgnoreCase) >= 0); }
 
-        void Dye(SkinnedMeshRenderer skin, global::Garrito.Universe.NativeAvatar.Avatar a) {
+        void Dye(SkinnedMeshRenderer skin, NativeAvatar.Avatar a) {
             var originals = skin.sharedMaterials;
             var materials = (Material[])originals.Clone();
             // The mesh is copied so writing vertex colours never changes the shared asset used by
@@ -247,7 +247,7 @@ namespace Garrito.Universe
             var part = new GameObject(name); part.transform.SetParent(parent, false); part.transform.localPosition = pos; part.transform.localScale = scale; part.transform.localRotation = rotation ?? Quaternion.identity;
             part.AddComponent<MeshFilter>().sharedMesh = mesh; part.AddComponent<MeshRenderer>().sharedMaterial = material;
         }
-        void Accessories(global::Garrito.Universe.NativeAvatar.Avatar a) {
+        void Accessories(NativeAvatar.Avatar a) {
             var dark = Surface(Hex("#202c3d")); var glow = Surface(ColorFor(a.color));
             if (a.accessory == "headphones") { var h = Holder(Bone(new[] {"Head", "headfront"}), "Personal headphones");
                 // 25 points spread from 0 to π trace a half circle of radius 0.13, lifted by
