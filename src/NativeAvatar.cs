@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -66,9 +67,9 @@ namespace Garrito.Universe
     public sealed class NativeAvatarBody : MonoBehaviour { public string ModelId; }
     public sealed class NativeAvatarStyle : MonoBehaviour
     {
-        readonly System.Collections.Generic.List<UnityEngine.Object> owned = new();
-        readonly System.Collections.Generic.List<Action> restore = new System.Collections.Generic.List<Action>();
-        readonly System.Collections.Generic.List<Action> rebake = new System.Collections.Generic.List<Action>();
+        readonly List<UnityEngine.Object> owned = new();
+        readonly List<Action> restore = new List<Action>();
+        readonly List<Action> rebake = new List<Action>();
         T Own<T>(T obj) where T : UnityEngine.Object { owned.Add(obj); return obj; }
         /// <summary>
         /// Any value not in the allowed list, null included, becomes the fallback.
@@ -203,7 +204,7 @@ namespace Garrito.Universe
                     var prior = RenderTexture.active;
                     var buffer = new UnityEngine.Rendering.CommandBuffer { name = "Avatar style UV mask" };
                     buffer.SetRenderTarget(current);
-                    buffer.ClearRenderTarget(false, true, UnityEngine.Color.clear);
+                    buffer.ClearRenderTarget(false, true, Color.clear);
                     // The mask is rasterised from the submesh into UV space, so every texel learns
                     // which channel it belongs to.
                     buffer.DrawMesh(mesh, Matrix4x4.identity, material, sub, 0);
@@ -243,7 +244,7 @@ namespace Garrito.Universe
         void Part(Transform parent, PrimitiveType shape, string name, Vector3 pos, Vector3 scale, Material material, Quaternion? rotation = null) {
             // Only the primitive's built-in mesh is reused; the temporary object is hidden at once
             // and destroyed, so its collider never stays in the scene.
-            var source = GameObject.CreatePrimitive(shape); var mesh = source.GetComponent<MeshFilter>().sharedMesh; source.SetActive(false); UnityEngine.Object.Destroy(source);
+            var source = GameObject.CreatePrimitive(shape); var mesh = source.GetComponent<MeshFilter>().sharedMesh; source.SetActive(false); Destroy(source);
             var part = new GameObject(name); part.transform.SetParent(parent, false); part.transform.localPosition = pos; part.transform.localScale = scale; part.transform.localRotation = rotation ?? Quaternion.identity;
             part.AddComponent<MeshFilter>().sharedMesh = mesh; part.AddComponent<MeshRenderer>().sharedMaterial = material;
         }
@@ -261,7 +262,7 @@ namespace Garrito.Universe
                 if (bun) { var buffer = new Mesh(); float top = float.NegativeInfinity; foreach (var skin in GetComponentsInChildren<SkinnedMeshRenderer>()) { skin.BakeMesh(buffer, true); foreach (var v in buffer.vertices) top = Mathf.Max(top, skin.transform.TransformPoint(v).y); }
                     // The bun sits 0.008 below the highest baked vertex and 0.035 further back; if
                     // nothing was baked, the bone position is kept.
-                    UnityEngine.Object.Destroy(buffer); if (!float.IsInfinity(top)) bun.position = new Vector3(bun.position.x, top - .008f, bun.position.z - .035f);
+                    Destroy(buffer); if (!float.IsInfinity(top)) bun.position = new Vector3(bun.position.x, top - .008f, bun.position.z - .035f);
                     Part(bun, PrimitiveType.Sphere, "Bun", Vector3.zero, new Vector3(.065f, .055f, .055f), Surface(ColorFor(a.hairColor))); } }
         }
         /// <summary>
