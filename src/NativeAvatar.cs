@@ -155,9 +155,9 @@ namespace Garrito.Universe
             var masks = Masks(mesh, skin.bones, a.outfit);
             var model = GetComponent<NativeAvatarBody>()?.ModelId;
             if (model == "mark" || model == "mira" || model == "sonya" || model == "nika") {
-                var mBones = mesh.boneWeights;
-                for (int i = 0; i < mBones.Length; ++i) {
-                    var w = mBones[i]; float forearm = 0;
+                var weights = mesh.boneWeights;
+                for (int i = 0; i < weights.Length; ++i) {
+                    var w = weights[i]; float forearm = 0;
                     foreach (var pair in new[] {(w.boneIndex0, w.weight0), (w.boneIndex1, w.weight1),
                                                 (w.boneIndex2, w.weight2), (w.boneIndex3, w.weight3)}) {
                         if (pair.Item1 < skin.bones.Length && Has(skin.bones[pair.Item1].name, "ForeArm", "Hand")) forearm += pair.Item2;
@@ -176,8 +176,8 @@ namespace Garrito.Universe
                 }
             }
             mesh.colors = masks;
-            var visuals = Resources.Load<Material>("Visuals/AvatarDye");
-            if (!visuals) { Debug.LogWarning("Avatar dye material unavailable"); return; }
+            var dyeMaterial = Resources.Load<Material>("Visuals/AvatarDye");
+            if (!dyeMaterial) { Debug.LogWarning("Avatar dye material unavailable"); return; }
             // Only submeshes that have both a material and geometry are processed; extra materials
             // keep their originals.
             for (int part = 0; part < materials.Length && part < mesh.subMeshCount; ++part) {
@@ -185,7 +185,7 @@ namespace Garrito.Universe
                 if (!source || !source.HasProperty("baseColorTexture") || !source.GetTexture("baseColorTexture")) continue;
                 var texture = source.GetTexture("baseColorTexture");
                 int width = texture.width, height = texture.height;
-                var material = Own(new Material(visuals));
+                var material = Own(new Material(dyeMaterial));
                 material.SetColor("_Fabric", ColorFor(a.color).linear); material.SetColor("_Hair", ColorFor(a.hairColor).linear);
                 material.SetColor("_Accent", Hex(a.outfit == "varsity" ? "#e8e4da" : a.outfit == "voyager" ? "#d8e0e1" : "#243143").linear);
                 material.SetFloat("_StyleHair", a.styledHair ? 1 : 0); material.SetFloat("_StyleOutfit", a.styledOutfit ? 1 : 0);
