@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -190,8 +191,8 @@ namespace Garrito.Universe
     public sealed class NativeCommerceStaff : MonoBehaviour
     {
         public string Place;
-        readonly System.Collections.Generic.List<Transform> people = new System.Collections.Generic.List<Transform>();
-        readonly System.Collections.Generic.List<float> yaws = new System.Collections.Generic.List<float>();
+        readonly List<Transform> people = new List<Transform>();
+        readonly List<float> yaws = new List<float>();
         IEnumerator Start()
         {
             var ids = Place == "bank" ? new[]{"sonya","mira"} : new[]{"mira","mark","viktor"};
