@@ -69,7 +69,7 @@ public sealed class NativeVenue : MonoBehaviour {
  }
  void Update(){
   if(!Visitor)return;
-  if(door){bool nearest=Vector3.Distance(Visitor.transform.position,new Vector3(65,.2f,-43))<6;door.localRotation=Quaternion.Slerp(door.localRotation,Quaternion.Euler(0,nearest?100:0,0),Time.deltaTime*5);}
+  if(door){bool near=Vector3.Distance(Visitor.transform.position,new Vector3(65,.2f,-43))<6;door.localRotation=Quaternion.Slerp(door.localRotation,Quaternion.Euler(0,near?100:0,0),Time.deltaTime*5);}
   if(Id=="wheel")ApplyWheel();
   for(int i=0;i<actors.Count;i++){
    float yaw=Id=="party"?90:(i%2==0?150:-30);
@@ -86,8 +86,8 @@ public sealed class NativeVenue : MonoBehaviour {
    var p=CapsulePosition(Angle,i);Capsules[i].localPosition=p;Capsules[i].localRotation=Quaternion.identity;
    for(int side=0;side<2;side++)if(cabinDoors[i,side]){
     // Only cabin 0 opens: DoorOpen 1 moves each leaf from 0.51 to 1.49 off the cabin centre.
-    float direction=side==0?-1:1;float pistonHub=.51f+(i==0?DoorOpen:0)*.98f;
-    cabinDoors[i,side].localPosition=p+new Vector3(direction*pistonHub,0,1.96f);
+    float direction=side==0?-1:1;float offset=.51f+(i==0?DoorOpen:0)*.98f;
+    cabinDoors[i,side].localPosition=p+new Vector3(direction*offset,0,1.96f);
    }
   }
  }
