@@ -45,7 +45,7 @@ namespace Garrito.Universe
             // starts a new signed session.
             if (socket != null && socket.State == WebSocketState.Open && planetId == planet)
             {
-                SendMessage(socket, new Outgoing { type = "user_message", text = message }, generation);
+                Send(socket, new Outgoing { type = "user_message", text = message }, generation);
                 return;
             }
             Stop();
@@ -93,8 +93,8 @@ namespace Garrito.Universe
                 if (id != generation) return;
                 // Request a text-only conversation without a spoken greeting;
                 // no credentials are sent over this connection.
-                await SendMessage(ws, new Initiation { type = "conversation_initiation_client_data", conversation_config_override = new ConversationOverride { conversation = new ConversationOptions { text_only = true }, agent = new AgentOptions { first_message = "" } } }, id);
-                await SendMessage(ws, new Outgoing { type = "user_message", text = message }, id);
+                await Send(ws, new Initiation { type = "conversation_initiation_client_data", conversation_config_override = new ConversationOverride { conversation = new ConversationOptions { text_only = true }, agent = new AgentOptions { first_message = "" } } }, id);
+                await Send(ws, new Outgoing { type = "user_message", text = message }, id);
                 await Receive(ws, id, localCancellation.Token);
             }
             catch (OperationCanceledException) { }
@@ -126,14 +126,14 @@ namespace Garrito.Universe
                     Event e = null;
                     try { e = JsonUtility.FromJson<Event>(Encoding.UTF8.GetString(message.ToArray())); } catch { }
                     if (e == null) continue;
-                    if (e.type == "ping" && e.ping_event != null) await SendMessage(ws, new Pong { type = "pong", event_id = e.ping_event.event_id }, id);
+                    if (e.type == "ping" && e.ping_event != null) await Send(ws, new Pong { type = "pong", event_id = e.ping_event.event_id }, id);
                     else if (e.type == "agent_response" && !string.IsNullOrWhiteSpace(e.agent_response_event?.agent_response)) answers.Enqueue(e.agent_response_event.agent_response.Trim());
                     else if (e.type == "client_error") answers.Enqueue("Nova не смогла ответить. Попробуй другой вопрос.");
                 }
             }
         }
 
-        async Task SendMessage<T>(ClientWebSocket ws, T payload, int id)
+        async Task Send<T>(ClientWebSocket ws, T payload, int id)
         {
             try
             {
