@@ -12,7 +12,7 @@ namespace Garrito.Universe
     public sealed class NativeCrowdHud : MonoBehaviour
     {
         /// <summary>
-        /// Assigned in the scene; Update returns early while it is null, but Start's buttons and
+        /// Assigned by NativeCityCrowd when it adds this HUD; Update returns early while it is null, but Start's buttons and
         /// Compare use it without a check.
         /// </summary>
         public NativeCityCrowd Crowd;

@@ -11,7 +11,7 @@ namespace Garrito.Universe
     public sealed class NativeInterview : MonoBehaviour
     {
         /// <summary>
-        /// The five lists stay index-aligned per actor: index 0 journalist, 1 guest, 2 camera
+        /// The four lists stay index-aligned per actor: index 0 journalist, 1 guest, 2 camera
         /// operator.
         /// </summary>
         private readonly List<Transform> actors = new();
