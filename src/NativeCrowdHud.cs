@@ -12,7 +12,7 @@ namespace Garrito.Universe
     public sealed class NativeCrowdHud : MonoBehaviour
     {
         /// <summary>
-        /// Assigned by NativeCityCrowd when it adds this HUD; Update returns early while it is null, but Start's buttons and
+        /// Set by NativeCityCrowd; Update returns early while it is null, but Start's buttons and
         /// Compare use it without a check.
         /// </summary>
         public NativeCityCrowd Crowd;
